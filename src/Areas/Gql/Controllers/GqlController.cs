@@ -289,7 +289,7 @@ schema,
             var verifyRights = HttpContext.VerifyRights();
 
             // Same restricted-access rule as in FillUserDataForGetAsync.
-            if (userCache.UserCl.UnrestrictedAccess == 0 && !verifyRights)
+            if (userCache?.UserCl.UnrestrictedAccess == 0 && !verifyRights)
             {
                 throw ErrorHelper.CommonBusinessError<BusinessLogicException>("LOGIN9", userCache.UserCl.ClassifName);
             }
