@@ -22,6 +22,10 @@ public class BuildAndStartTests
     }
 
     [Fact]
+    public async Task GraphiQLPagePointsAtGqlQuery()
+        => Assert.Contains("/gql/query", await _host.Client().GetStringAsync("ui/graphiql"));
+
+    [Fact]
     public async Task CheckDbAnswersWhenPostgreSqlDoes()
     {
         var response = await _host.Client().GetAsync("gql/query/check-db");
