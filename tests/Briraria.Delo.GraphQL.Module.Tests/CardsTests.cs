@@ -51,7 +51,7 @@ public class CardsTests
         var prj = _host.Add(new PrjRc { DueDocgroup = group, Annotat = "Current", VersionNum = 1 })[0];
         var old = _host.Add(new PrjRc { DueDocgroup = group, Annotat = "Old", VersionNum = 2, IsnPrjParent = prj.IsnPrj })[0];
         var visas = _host.Add(new PrjVisaSign { IsnPrj = prj.IsnPrj, DuePerson = "primary" }, new PrjVisaSign { IsnPrj = prj.IsnPrj, DuePerson = "secondary", IsSecondary = 1 });
-        _host.Add(new RefFile { IsnRefDoc = prj.IsnPrj, Description = "draft.docx" });
+        _host.Add(new RefFile { RefFileType = RefFileOwnerKind.PrjRc, IsnRefDoc = prj.IsnPrj, Description = "draft.docx" });
         var data = await _host.DataAsync(_host.User().OracleId, $@"{{ v: buildPrjRcVersion(isnPrj: {prj.IsnPrj}, copySecondaryVisa: false) {{ isnPrj annotat isnPrjParent versionNum }}
             n: buildPrjRcVersionNew(isnPrj: {prj.IsnPrj}, withoutFiles: true, isnPrjVisaSigns: [{visas[1].IsnPrjVisaSign}]) {{ isnPrj }}
             c: buildPrjRcVersionCopyVisa(isnPrj: {prj.IsnPrj}, isnPrjVisaSigns: [], isnPrjVisaSignsOld: [{visas[0].IsnPrjVisaSign}], withoutTempRc: true) {{ isnPrj versionNum }}
@@ -63,8 +63,8 @@ public class CardsTests
         var (v, n) = (L(data, "v.isnPrj"), L(data, "n.isnPrj"));
         Assert.Equal("primary", Assert.Single(_host.All<TempRcVisa>(), t => t.IsnTempRc == -v).DuePerson);
         Assert.Equal("secondary", Assert.Single(_host.All<TempRcVisa>(), t => t.IsnTempRc == -n).DuePerson);
-        Assert.Equal("draft.docx", Assert.Single(_host.All<RefFile>(), f => f.IsnRefDoc == v).Description);
-        Assert.DoesNotContain(_host.All<RefFile>(), f => f.IsnRefDoc == n);
+        Assert.Equal("draft.docx", Assert.Single(_host.All<RefFile>(), f => f.RefFileType == RefFileOwnerKind.TempRc && f.IsnRefDoc == -v).Description);
+        Assert.DoesNotContain(_host.All<RefFile>(), f => f.RefFileType == RefFileOwnerKind.TempRc && f.IsnRefDoc == -n);
     }
 
     [Fact]
@@ -72,7 +72,7 @@ public class CardsTests
     {
         var (login, reason) = (_host.User().OracleId, Uid());
         var docs = _host.Add(new DocRc { DueDocgroup = Group(), OrderNum = 17, Year = 2024, FreeNum = "17-A" }, new DocRc());
-        var file = _host.Add(new RefFile { IsnRefDoc = docs[0].IsnDoc })[0];
+        var file = _host.Add(new RefFile { RefFileType = RefFileOwnerKind.DocRc, IsnRefDoc = docs[0].IsnDoc })[0];
         await Mutate(login, $"delDocRc(arg: {{isnDoc: {docs[0].IsnDoc}, reason: \"{reason}\", returnNum: true}})");
         Assert.Null(_host.Find<RefFile>(file.IsnRefFile));
         var prot = Assert.Single(_host.All<Prot>(), p => p.OperComment == reason);

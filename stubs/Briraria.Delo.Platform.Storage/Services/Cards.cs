@@ -62,12 +62,6 @@ namespace Briraria.Delo.Platform.Storage.Model
         public long Failed { get; set; }
     }
 
-    public interface IPrjRcRightResult
-    {
-        string Right { get; }
-        bool Allowed { get; }
-    }
-
     public interface IResSignStamp
     {
         string SignerDue { get; }
@@ -140,7 +134,6 @@ namespace Briraria.Delo.Platform.Storage.Helpers
 {
     public partial class DataContextHelperService
     {
-        public Task<IEnumerable<IPrjRcRightResult>> HasPrjRcRightsAsync(long isnPrj, IEnumerable<string> prjRcRights, CancellationToken cancellationToken) => throw new NotImplementedException();
 
         /// <summary>Rule: oper TAKE takes the number back from the free numbers (refused when it is not free); any other oper frees it.</summary>
         public async Task<string> ReturnPrjNumAsync(string dueDocgroup, long year, long orderNum, string oper, string freeNum, CancellationToken cancellationToken)
@@ -216,7 +209,7 @@ namespace Briraria.Delo.Platform.Storage.Services
             }
         }
 
-        /// <summary>Rule: unless withoutTempRc, a built card gets a stored TEMP_RC that holds its visas; its temp id, which its files' IsnRefDoc names, is minus that key.</summary>
+        /// <summary>Rule: unless withoutTempRc, a built card gets a stored TEMP_RC that holds its visas and files; its temp id is minus that key.</summary>
         public static async Task<TempRc> TempRcAsync(DataContext dataContext, string dueDocgroup, string annotat, bool? withoutTempRc, CancellationToken cancellationToken)
         {
             if (withoutTempRc == true)
@@ -358,10 +351,10 @@ namespace Briraria.Delo.Platform.Storage.Services
             await RemoveDocRcAsync(doc.Deleted != 0 ? doc : throw CardStore.Error("RC_NOT_DELETED", isnDoc), reason, returnNum, "END", null, context);
         }
 
-        /// <summary>Rule: a card's files are the REF_FILE rows whose IsnRefDoc is the card; a returned number joins the DOC free numbers.</summary>
+        /// <summary>Rule: a returned number joins the DOC free numbers.</summary>
         private async Task RemoveDocRcAsync(DocRc doc, string reason, bool returnNum, string oper, string suboper, MiddlewareContextBase context)
         {
-            _dataContext.RemoveRange(await _dataContext.Set<RefFile>().Where(f => f.IsnRefDoc == doc.IsnDoc).ToListAsync(context.CancellationToken));
+            _dataContext.RemoveRange(await _dataContext.Set<RefFile>().Where(f => f.RefFileType == RefFileOwnerKind.DocRc && f.IsnRefDoc == doc.IsnDoc).ToListAsync(context.CancellationToken));
             _dataContext.Remove(doc);
             if (returnNum && doc.OrderNum != null)
             {
@@ -436,8 +429,8 @@ namespace Briraria.Delo.Platform.Storage.Services
             _dataContext.AddRange((await visas.ToListAsync(ct)).Select(v => new TempRcVisa { IsnTempRc = temp.IsnTempRc, DuePerson = v.DuePerson, IsSecondary = v.IsSecondary }));
             if (withFiles)
             {
-                var files = await _dataContext.Set<RefFile>().AsNoTracking().Where(f => f.IsnRefDoc == source.IsnPrj).ToListAsync(ct);
-                files.ForEach(f => (f.IsnRefFile, f.IsnRefDoc) = (0, version.IsnPrj));
+                var files = await _dataContext.Set<RefFile>().AsNoTracking().Where(f => f.RefFileType == RefFileOwnerKind.PrjRc && f.IsnRefDoc == source.IsnPrj).ToListAsync(ct);
+                files.ForEach(f => (f.IsnRefFile, f.RefFileType, f.IsnRefDoc) = (0, RefFileOwnerKind.TempRc, temp.IsnTempRc));
                 _dataContext.AddRange(files);
             }
 
