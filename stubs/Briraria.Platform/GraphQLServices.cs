@@ -342,39 +342,32 @@ namespace Briraria.Platform.GraphQL.Services.Extensions
         private static async Task<object> SaveAsync(IResolveFieldContext context, object row)
         {
             var mutationContext = MiddlewareHelper.CreateMutationContext(Middleware(context));
-            foreach (var value in CustomArgumentValues(context))
+            foreach (var info in GivenCustomArguments(context))
             {
-                mutationContext.AddArgument(value);
+                mutationContext.AddArgument(context.UserContext[info.UserDataKey]);
             }
 
             await context.RequestServices.GetRequiredService<IDbContext>().SaveChangesAsync(context.RequestServices, mutationContext);
-            return Activator.CreateInstance(typeof(MutationPayload<>).MakeGenericType(typeof(object)), row);
+            return new MutationPayload<object>(row);
         }
 
         private static MiddlewareContextBase Middleware(IResolveFieldContext context)
             => new(context.UserContext, context.RequestServices, context.CancellationToken);
 
-        /// <summary>Converts the custom arguments given to the field and puts each into the user data under its key.</summary>
-        private static List<object> CustomArgumentValues(IResolveFieldContext context)
-        {
-            var result = new List<object>();
-            foreach (var info in context.FieldDefinition.GetMetadata<List<CustomArgumentInfo>>(CustomArgumentsKey) ?? new List<CustomArgumentInfo>())
-            {
-                if (context.Arguments?.TryGetValue(info.Name, out var argument) == true && argument.Value != null)
-                {
-                    var value = ValueConverter.Convert(argument.Value, info.ArgumentType);
-                    context.UserContext[info.UserDataKey] = value;
-                    result.Add(value);
-                }
-            }
+        /// <summary>The custom arguments of the field that the request gives a value.</summary>
+        private static IEnumerable<CustomArgumentInfo> GivenCustomArguments(IResolveFieldContext context)
+            => (context.FieldDefinition.GetMetadata<List<CustomArgumentInfo>>(CustomArgumentsKey) ?? new List<CustomArgumentInfo>())
+                .Where(info => context.Arguments?.TryGetValue(info.Name, out var argument) == true && argument.Value != null);
 
-            return result;
-        }
-
+        /// <summary>Puts each given custom argument, converted, into the user data under its key, then resolves.</summary>
         private static IFieldResolver Resolve(Func<IResolveFieldContext, Task<object>> resolve)
             => new FuncFieldResolver<object>(async c =>
             {
-                CustomArgumentValues(c);
+                foreach (var info in GivenCustomArguments(c))
+                {
+                    c.UserContext[info.UserDataKey] = ValueConverter.Convert(c.Arguments[info.Name].Value, info.ArgumentType);
+                }
+
                 return await resolve(c);
             });
 
