@@ -86,7 +86,9 @@ namespace Briraria.Delo.Platform.Storage.Model
                 }
             }
 
-            if (mutationContext.GetArgument<CustomArgumentDossierJoin>() is { } join)
+            // The join acts only on a target dossier that the request loaded or saves.
+            if (mutationContext.GetArgument<CustomArgumentDossierJoin>() is { } join
+                && ChangeTracker.Entries<Dossier>().Any(e => e.State != EntityState.Deleted && e.Entity.IsnDossier == join.isnDossier))
             {
                 await helper.JoinDossiersAsync(join.isnDossier, join.isnDossiersForJoin, mutationContext.CancellationToken);
             }

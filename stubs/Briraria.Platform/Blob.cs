@@ -49,11 +49,11 @@ namespace Briraria.Platform.Storage.Blob
 
         public string Serialize() => $"{InterfaceName}:{PropertyName}:{string.Join(",", PKValues)}";
 
-        /// <summary>Reads a serialized handle; a numeric key becomes a long.</summary>
+        /// <summary>Reads a serialized handle; the blob owners have long keys.</summary>
         public static ClientHandle Parse(string serialized)
         {
             var parts = serialized?.Split(':', 3);
-            if (parts == null || parts.Length != 3 || parts.Any(string.IsNullOrEmpty))
+            if (parts == null || parts.Length != 3 || parts.Any(string.IsNullOrEmpty) || !long.TryParse(parts[2], out var id))
             {
                 throw new FormatException($"'{serialized}' is not a blob handle.");
             }
@@ -62,7 +62,7 @@ namespace Briraria.Platform.Storage.Blob
             {
                 InterfaceName = parts[0],
                 PropertyName = parts[1],
-                PKValues = new object[] { long.TryParse(parts[2], out var id) ? id : parts[2] }
+                PKValues = new object[] { id }
             };
         }
     }

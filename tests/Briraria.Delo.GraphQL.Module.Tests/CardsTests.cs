@@ -49,17 +49,19 @@ public class CardsTests
     {
         var group = Group();
         var prj = _host.Add(new PrjRc { DueDocgroup = group, Annotat = "Current", VersionNum = 1 })[0];
-        var old = _host.Add(new PrjRc { DueDocgroup = group, Annotat = "Old", VersionNum = 2, IsnPrjParent = prj.IsnPrj })[0];
+        var old = _host.Add(new PrjRc { DueDocgroup = group, Annotat = "Old", VersionNum = 2, IsnPrjParent = prj.IsnPrj }, new PrjRc { DueDocgroup = group, VersionNum = 3, IsnPrjParent = prj.IsnPrj })[0];
         var visas = _host.Add(new PrjVisaSign { IsnPrj = prj.IsnPrj, DuePerson = "primary" }, new PrjVisaSign { IsnPrj = prj.IsnPrj, DuePerson = "secondary", IsSecondary = 1 });
         _host.Add(new RefFile { RefFileType = RefFileOwnerKind.PrjRc, IsnRefDoc = prj.IsnPrj, Description = "draft.docx" });
         var data = await _host.DataAsync(_host.User().OracleId, $@"{{ v: buildPrjRcVersion(isnPrj: {prj.IsnPrj}, copySecondaryVisa: false) {{ isnPrj annotat isnPrjParent versionNum }}
             n: buildPrjRcVersionNew(isnPrj: {prj.IsnPrj}, withoutFiles: true, isnPrjVisaSigns: [{visas[1].IsnPrjVisaSign}]) {{ isnPrj }}
             c: buildPrjRcVersionCopyVisa(isnPrj: {prj.IsnPrj}, isnPrjVisaSigns: [], isnPrjVisaSignsOld: [{visas[0].IsnPrjVisaSign}], withoutTempRc: true) {{ isnPrj versionNum }}
-            r: buildPrjRcRestore(isnPrj: {old.IsnPrj}) {{ annotat isnPrjParent versionNum }} }}");
+            r: buildPrjRcRestore(isnPrj: {old.IsnPrj}) {{ annotat isnPrjParent versionNum }}
+            o: buildPrjRcVersion(isnPrj: {old.IsnPrj}, copySecondaryVisa: false) {{ annotat isnPrjParent versionNum }} }}");
 
-        Assert.Equal(("Current", prj.IsnPrj, 3L), (S(data, "v.annotat"), L(data, "v.isnPrjParent"), L(data, "v.versionNum")));
-        Assert.Equal((0L, 3L), (L(data, "c.isnPrj"), L(data, "c.versionNum")));
-        Assert.Equal(("Old", prj.IsnPrj, 3L), (S(data, "r.annotat"), L(data, "r.isnPrjParent"), L(data, "r.versionNum")));
+        Assert.Equal(("Current", prj.IsnPrj, 4L), (S(data, "v.annotat"), L(data, "v.isnPrjParent"), L(data, "v.versionNum")));
+        Assert.Equal((0L, 4L), (L(data, "c.isnPrj"), L(data, "c.versionNum")));
+        Assert.Equal(("Old", prj.IsnPrj, 4L), (S(data, "r.annotat"), L(data, "r.isnPrjParent"), L(data, "r.versionNum")));
+        Assert.Equal(("Old", prj.IsnPrj, 4L), (S(data, "o.annotat"), L(data, "o.isnPrjParent"), L(data, "o.versionNum")));
         var (v, n) = (L(data, "v.isnPrj"), L(data, "n.isnPrj"));
         Assert.Equal("primary", Assert.Single(_host.All<TempRcVisa>(), t => t.IsnTempRc == -v).DuePerson);
         Assert.Equal("secondary", Assert.Single(_host.All<TempRcVisa>(), t => t.IsnTempRc == -n).DuePerson);

@@ -75,6 +75,10 @@ public class EntitiesTests
         var (target, a, b) = (dossiers[0].IsnDossier, dossiers[1].IsnDossier, dossiers[2].IsnDossier);
         var items = _host.Add(new DosDoc { IsnDossier = a, IsnDoc = 1 }, new DosDoc { IsnDossier = b, IsnDoc = 2 });
 
+        await _host.DataAsync(_login, $"mutation {{ joinDossier(input: {{isnDossier: {long.MaxValue}, isnDossiersForJoin: [{b}]}}) }}");
+        Assert.Equal(b, _host.Find<DosDoc>(items[1].IsnDosDoc).IsnDossier);
+        Assert.NotNull(_host.Find<Dossier>(b));
+
         await _host.DataAsync(_login, $"mutation {{ updateDossier(input: {{isnDossier: {target}}}, dossierJoin: {{isnDossier: {target}, isnDossiersForJoin: [{a}]}}) {{ dossier {{ isnDossier }} }} }}");
         await _host.DataAsync(_login, $"mutation {{ joinDossier(input: {{isnDossier: {target}, isnDossiersForJoin: [{b}]}}) }}");
 

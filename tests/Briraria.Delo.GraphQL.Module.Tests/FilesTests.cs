@@ -55,6 +55,7 @@ public class FilesTests
         Assert.Contains("\"code\":\"LOGIN9\"", Encoding.UTF8.GetString(await DownloadAsync(_host.User("P", 0).OracleId, handle)));
 
         Assert.Equal(HttpStatusCode.BadRequest, (await GetAsync(user.OracleId, "garbage")).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await GetAsync(user.OracleId, "IRefFile:Contents:abc")).StatusCode);
         Assert.DoesNotContain(_host.All<Viewprot>(), v => v.IsnUser == user.IsnLclassif);
         Assert.Equal(HttpStatusCode.BadRequest, (await GetAsync(user.OracleId, $"IRefFile:Contents:{long.MaxValue}")).StatusCode);
         var view = Assert.Single(_host.All<Viewprot>(), v => v.IsnUser == user.IsnLclassif);

@@ -400,7 +400,7 @@ namespace Briraria.Delo.Platform.Storage.Services
             var listed = (isnPrjVisaSigns ?? Enumerable.Empty<long>()).Concat(isnPrjVisaSignsOld ?? Enumerable.Empty<long>()).ToList();
             var visas = _dataContext.Set<PrjVisaSign>().Where(v => v.IsnPrj == isnPrj
                 && (chooseVisasByFlag ? copySecondaryVisa || v.IsSecondary == 0 : listed.Contains(v.IsnPrjVisaSign)));
-            return await BuildVersionAsync(source, isnPrj, visas, withoutFiles != true, withoutTempRc, context.CancellationToken);
+            return await BuildVersionAsync(source, source.IsnPrjParent ?? isnPrj, visas, withoutFiles != true, withoutTempRc, context.CancellationToken);
         }
 
         /// <summary>Rule: restoring a version builds a newer version of the same project from it, with all its visas and files.</summary>
