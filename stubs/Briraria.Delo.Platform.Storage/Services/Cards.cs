@@ -400,19 +400,20 @@ namespace Briraria.Delo.Platform.Storage.Services
             var listed = (isnPrjVisaSigns ?? Enumerable.Empty<long>()).Concat(isnPrjVisaSignsOld ?? Enumerable.Empty<long>()).ToList();
             var visas = _dataContext.Set<PrjVisaSign>().Where(v => v.IsnPrj == isnPrj
                 && (chooseVisasByFlag ? copySecondaryVisa || v.IsSecondary == 0 : listed.Contains(v.IsnPrjVisaSign)));
-            return await BuildVersionAsync(source, source.IsnPrjParent ?? isnPrj, visas, withoutFiles != true, withoutTempRc, context.CancellationToken);
+            return await BuildVersionAsync(source, visas, withoutFiles != true, withoutTempRc, context.CancellationToken);
         }
 
         /// <summary>Rule: restoring a version builds a newer version of the same project from it, with all its visas and files.</summary>
         public async Task<IPrjRc> BuildPrjRcRestoreAsync(long isnPrj, MiddlewareContextBase context)
         {
             var source = await CardStore.GetAsync<PrjRc>(_dataContext, isnPrj, context.CancellationToken);
-            return await BuildVersionAsync(source, source.IsnPrjParent ?? isnPrj, _dataContext.Set<PrjVisaSign>().Where(v => v.IsnPrj == isnPrj), true, null, context.CancellationToken);
+            return await BuildVersionAsync(source, _dataContext.Set<PrjVisaSign>().Where(v => v.IsnPrj == isnPrj), true, null, context.CancellationToken);
         }
 
-        /// <summary>Rule: a version has the source's fields, IsnPrjParent the project it versions, and one past the highest VersionNum of that project and its versions.</summary>
-        private async Task<IPrjRc> BuildVersionAsync(PrjRc source, long parent, IQueryable<PrjVisaSign> visas, bool withFiles, bool? withoutTempRc, CancellationToken ct)
+        /// <summary>Rule: a version has the source's fields, IsnPrjParent the project it versions (the source's parent, or the source), and one past the highest VersionNum of that project and its versions.</summary>
+        private async Task<IPrjRc> BuildVersionAsync(PrjRc source, IQueryable<PrjVisaSign> visas, bool withFiles, bool? withoutTempRc, CancellationToken ct)
         {
+            var parent = source.IsnPrjParent ?? source.IsnPrj;
             var last = await _dataContext.Set<PrjRc>().Where(p => p.IsnPrj == parent || p.IsnPrjParent == parent).MaxAsync(p => p.VersionNum ?? 1, ct);
             var version = new PrjRc
             {
