@@ -406,7 +406,7 @@ namespace Briraria.Platform.GraphQL.Services.Extensions
                 {
                     var values = parameters.Select((p, i) =>
                         p.ParameterType == typeof(MiddlewareContextBase) ? Middleware(c)
-                        : i == 0 && onEntity ? ToArray(new[] { c.Source }, sourceType.Resolver.InterfaceType)
+                        : i == 0 && onEntity ? ValueConverter.Convert(new[] { c.Source }, p.ParameterType)
                         : i == 0 && payloadType != null ? Activator.CreateInstance(typeof(MutationPayload<>).MakeGenericType(payloadType.Resolver.InterfaceType), ((IMutationPayload<object>)c.Source).Entity)
                         : c.Arguments != null && c.Arguments.TryGetValue(p.Name, out var a) && a.Value != null ? ValueConverter.Convert(a.Value, p.ParameterType)
                         : p.HasDefaultValue ? p.DefaultValue : null).ToArray();
@@ -428,18 +428,6 @@ namespace Briraria.Platform.GraphQL.Services.Extensions
                     (api.RequestType == RequestType.Mutation ? mutation : query).AddField(field);
                 }
             }
-        }
-
-        private static Array ToArray(IEnumerable<object> items, Type elementType)
-        {
-            var list = items.ToList();
-            var array = Array.CreateInstance(elementType, list.Count);
-            for (var i = 0; i < list.Count; i++)
-            {
-                array.SetValue(list[i], i);
-            }
-
-            return array;
         }
 
         private static async Task<object> InvokeAsync(MethodInfo method, object target, object[] values)

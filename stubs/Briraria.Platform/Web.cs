@@ -161,11 +161,7 @@ namespace Briraria.Platform.GraphQL.Services.Web
             catch (Exception ex)
             {
                 _logger?.LogWarning(ex, "Download of {Handle} failed", serializedHandle);
-                if (args.ClientHandle != null)
-                {
-                    await WriteErrorToLogForGetAsync(args, ex, context);
-                }
-
+                await WriteErrorToLogForGetAsync(args, ex, context);
                 return GetExceptionResult(ex);
             }
         }
