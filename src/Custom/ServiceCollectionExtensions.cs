@@ -88,16 +88,15 @@ namespace Briraria.Delo.GraphQL.Module.Custom
         Fields = new[] {"updateRubricCl"},                                                                                    //Поле(я), к которым подключается аргумент
         UserDataKey = "cascadeUpdateDeleted"                                                                                                       //Пользовательский ключ аргумента
       });
-      // The field list comes from the static array _сlassifJoinFields declared at the bottom of
-      // the class. A static readonly initializer runs before this method can use it, so the array
-      // is filled here. Write the identifier exactly as declared.
+      // The field list comes from the static array _classifJoinFields declared at the bottom of
+      // the class.
       services.AddGraphQLCustomArguments(new CustomArgumentInfo
       {
         ArgumentType = typeof(CustomArgumentClassifJoin),                                                                                //Тип аргумента
         Name = "classifJoin",                                                                                                            //Имя аргумента
         Description = @"Признак объединенного сохранения записей справочника",                                                                                           //Описание аргумента
         Owner = "_Mutation",                                                                                                             //Точка подключения аргумента
-        Fields = _сlassifJoinFields,                                                                                    //Поле(я), к которым подключается аргумент
+        Fields = _classifJoinFields,                                                                                    //Поле(я), к которым подключается аргумент
         UserDataKey = "classifJoin"                                                                                                       //Пользовательский ключ аргумента
       });
       // updateOrganizCl also receives classifJoin, so both join arguments can reach this field.
@@ -412,7 +411,7 @@ namespace Briraria.Delo.GraphQL.Module.Custom
     /// are also in other registrations (cascadeUpdateDeleted and contactJoin), so those mutations
     /// accept more than one of these arguments.
     /// </summary>
-    private static readonly string[] _сlassifJoinFields = 
+    private static readonly string[] _classifJoinFields = 
     {
       "updateCitizen",
       "updateContact",
