@@ -54,14 +54,12 @@ namespace Briraria.Delo.GraphQL.Module.Areas.Gql.Controllers
         /// <summary>
         /// Kept here so that OnBeforeRunGraphQLAsync can look up the result types of query fields.
         /// </summary>
-        private readonly ISchema
-_schema;
+        private readonly ISchema _schema;
 
         public GqlController(
             IBlobApi blobApi,
             IEnumerable<IBusinessBlobApi> businessBlobApis,
-            ISchema
-schema,
+            ISchema schema,
             IDocumentExecuter executer,
             IServiceProvider serviceProvider,
             IStringLocalizer<MultipartRequestHelper> multipartHelperLocalizer,
@@ -182,9 +180,6 @@ schema,
             // implements IRefFile.
             if (args.ClientHandle.InterfaceName == "IRefFile")
             {
-                // Получить имеющиеся в контексте сведения о доступе к объектам.
-                var userCache = context.GetDeloContext().User;
-
                 // Сохранение информации о просмотре файла в БД, а также запись в протокол просмотра и очередь событий.
                 await _extProtHelper.WriteRefFileViewAsync((IRefFile)args.BlobInfo.Handle.Entity, null, context.CancellationToken);
                 // Download requests do not go through OnAfterRunGraphQLAsync, so the queued
@@ -204,9 +199,6 @@ schema,
 
             if (args.ClientHandle.InterfaceName == "IRefFile")
             {
-                // Получить имеющиеся в контексте сведения о доступе к объектам.
-                var userCache = context.GetDeloContext().User;
-
                 // Сохранение информации о просмотре файла в БД, а также запись в протокол просмотра и очередь событий.
                 await _extProtHelper.WriteRefFileViewAsync((long)args.ClientHandle.PKValues[0], ex.Message, context.CancellationToken);
                 _extProtHelper.Flush();
@@ -271,15 +263,15 @@ schema,
             {
                 // Only the first field of the first operation decides whether the request counts
                 // as a view.
-                var queryProt = operations.FirstOrDefault()?.SelectionSet.Selections.FirstOrDefault();
-                if (queryProt is GraphQLField firstQueryParameter)
+                var firstSelection = operations.FirstOrDefault()?.SelectionSet.Selections.FirstOrDefault();
+                if (firstSelection is GraphQLField firstField)
                 {
-                    var interfacePublisherType = _schema.Query.Fields?.FirstOrDefault(p => p.Name == firstQueryParameter.Name)
+                    var resultGraphType = _schema.Query.Fields?.FirstOrDefault(p => p.Name == firstField.Name)
                                                      ?.ResolvedType?.GetType();
 
                     // Exact type comparison, so a subclass of InterfaceGraphType does not switch
                     // the request to ViewProt.
-                    if (interfacePublisherType != null && interfacePublisherType == typeof(InterfaceGraphType))
+                    if (resultGraphType != null && resultGraphType == typeof(InterfaceGraphType))
                     {
                         extProtOperationType = ExtProtOperationType.ViewProt;
                     }
