@@ -22,8 +22,6 @@ public static class ExceptionExtensions
             iteration = true;
         }
 
-        var r = result.ToString();
-
-        return r;
+        return result.ToString();
     }
 }

@@ -13,7 +13,7 @@ namespace Briraria.Delo.GraphQL.Module.Services;
 /// </summary>
 public class MutationInputToHandleSourceDeserializerDelo : IMutationInputToHandleSourceDeserializer
 {
-    private const string DELIMETER = "#";
+    private const string Delimiter = "#";
     private const string CopyFromFile = "CopyFromFile";
     private const string RefFileEds = "RefFileEds";
     private const string RefFile = "RefFile";
@@ -22,28 +22,27 @@ public class MutationInputToHandleSourceDeserializerDelo : IMutationInputToHandl
     /// The source must split into exactly three parts on "#", start with CopyFromFile and end in a
     /// positive integer. Anything else, including an unparsable or zero id, yields invalidResult.
     /// </summary>
-    static T DeserializeResult<T>(string source, Func<string,long, T> validResult1, Func<T> invalidResult)
+    static T DeserializeResult<T>(string source, Func<string,long, T> validResult, Func<T> invalidResult)
     {
-        string TYPE = "";
-        string INFO = "";
-        long blobhandle = 0;
-        string[] parts = source.Split(DELIMETER);
+        string operation = "";
+        string kind = "";
+        long id = 0;
+        string[] parts = source.Split(Delimiter);
 
         if (parts.Length == 3)
         {
-            TYPE = parts[0];
-            INFO = parts[1];
-            if (Int64.TryParse(parts[2], out var val2))
+            operation = parts[0];
+            kind = parts[1];
+            if (Int64.TryParse(parts[2], out var parsedId))
             {
-                blobhandle = val2;
+                id = parsedId;
             }
         }
 
-        if (TYPE == CopyFromFile && blobhandle > 0)
+        if (operation == CopyFromFile && id > 0)
         {
-            // The middle part (the kind) and the parsed id are passed on. The callbacks below name
-            // them "type" and "id".
-            return validResult1(INFO, blobhandle);
+            // The middle part (the kind) and the parsed id are passed on.
+            return validResult(kind, id);
         }
         else
         {
@@ -55,9 +54,9 @@ public class MutationInputToHandleSourceDeserializerDelo : IMutationInputToHandl
     /// </summary>
     public bool CanDeserialize(string source)
     {
-        return DeserializeResult(source, (type, id) =>
+        return DeserializeResult(source, (kind, id) =>
         {
-            return type switch
+            return kind switch
             {
                 RefFileEds => true,
                 RefFile => true,
@@ -72,9 +71,9 @@ public class MutationInputToHandleSourceDeserializerDelo : IMutationInputToHandl
     /// </summary>
     public IHandleSource Deserialize(string source)
     {
-        return DeserializeResult(source, (type, id) =>
+        return DeserializeResult(source, (kind, id) =>
         {
-            return type switch
+            return kind switch
             {
                 RefFileEds => new HandleSource(new BlobHandle("EdsData", typeof(IRefFileEds), "EdsData", typeof(IRefFileEdsEdsData), "EdsData", new SimpleEntity(id))),
                 RefFile => new HandleSource(new BlobHandle("Contents", typeof(IRefFile), "Contents", null, null, new SimpleEntity(id))),
