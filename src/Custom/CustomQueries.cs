@@ -75,13 +75,13 @@ namespace Briraria.Delo.GraphQL.Module.Custom
         public async Task<IEnumerable<IUserParms>> GetUserParmsWithDefaultsAsync(long? isnUser, IEnumerable<string> parmNames, MiddlewareContextBase baseContext)
         {
             Briraria.Delo.Platform.Storage.Services.Caching.Model.User user = baseContext.GetDeloContext().User;
-            var user1 = await _userCachingService.GetUserAsync(isnUser ?? user.UserId, baseContext.CancellationToken);
+            var targetUser = await _userCachingService.GetUserAsync(isnUser ?? user.UserId, baseContext.CancellationToken);
 
             var result = new List<IUserParms>();
 
             foreach (string parmName in parmNames)
             {
-                result.Add(user1.UserParms.GetUserParm(parmName));
+                result.Add(targetUser.UserParms.GetUserParm(parmName));
             }
 
             return result;
@@ -174,32 +174,32 @@ namespace Briraria.Delo.GraphQL.Module.Custom
                 int canDelete = await refFileSecurityService.CanDeleteFileAsync(refFile, baseContext.CancellationToken) ? 1 : 0;
                 int canEditContent = await refFileSecurityService.CanEditFileContentAsync(refFile, baseContext.CancellationToken) ? 1 : 0;
                 int canEdit;
-                int CanEditDontdelFlag = 0;
-                int CanEditLockFlag;
+                int canEditDontdelFlag = 0;
+                int canEditLockFlag;
                 int canEncrypt = 0;
                 int canSign;
                 int canVerify;
 
-                if (refFileSecurityService is DocRcSecurityService rfd)
+                if (refFileSecurityService is DocRcSecurityService docRcSecurity)
                 {
-                    canEdit = await rfd.CanEditFileSecurlevelAsync(refFile, false, baseContext.CancellationToken) ? 1 : 0;
-                    CanEditDontdelFlag = await rfd.CanEditFileDontdelFlagAsync(refFile, baseContext.CancellationToken) ? 1 : 0;
-                    canEncrypt = await rfd.CanEncryptFileAsync(refFile, baseContext.CancellationToken) ? 1 : 0;
+                    canEdit = await docRcSecurity.CanEditFileSecurlevelAsync(refFile, false, baseContext.CancellationToken) ? 1 : 0;
+                    canEditDontdelFlag = await docRcSecurity.CanEditFileDontdelFlagAsync(refFile, baseContext.CancellationToken) ? 1 : 0;
+                    canEncrypt = await docRcSecurity.CanEncryptFileAsync(refFile, baseContext.CancellationToken) ? 1 : 0;
                 }
                 else
                 {
                     canEdit = await refFileSecurityService.CanEditFileDescriptionAsync(refFile, baseContext.CancellationToken) ? 1 : 0;
                 }
 
-                if (refFileSecurityService is PrjRcSecurityService rfp &&
+                if (refFileSecurityService is PrjRcSecurityService prjRcSecurity &&
                     refFile.RefFileType != 5 && refFile.RefFileType != 10)
                 {
-                    canEncrypt = await rfp.CanEditFileContentAsync(refFile, baseContext.CancellationToken) && await rfp.CanSignFileAsync(refFile, baseContext.CancellationToken)
+                    canEncrypt = await prjRcSecurity.CanEditFileContentAsync(refFile, baseContext.CancellationToken) && await prjRcSecurity.CanSignFileAsync(refFile, baseContext.CancellationToken)
                         ? 1
                         : 0;
                 }
 
-                CanEditLockFlag = await refFileSecurityService.CanEditFileLockFlagAsync(refFile, baseContext.CancellationToken) ? 1 : 0;
+                canEditLockFlag = await refFileSecurityService.CanEditFileLockFlagAsync(refFile, baseContext.CancellationToken) ? 1 : 0;
                 canSign = await refFileSecurityService.CanSignFileAsync(refFile, baseContext.CancellationToken) ? 1 : 0;
                 canVerify = await refFileSecurityService.CanCheckSignFileAsync(refFile, baseContext.CancellationToken) ? 1 : 0;
                 int canCopy = await refFileSecurityService.CanCopyFileAsync(refFile, baseContext.CancellationToken) ? 1 : 0;
@@ -210,8 +210,8 @@ namespace Briraria.Delo.GraphQL.Module.Custom
                     CanDelete = canDelete,
                     CanEdit = canEdit,
                     CanEditContent = canEditContent,
-                    CanEditDontdelFlag = CanEditDontdelFlag,
-                    CanEditLockFlag = CanEditLockFlag,
+                    CanEditDontdelFlag = canEditDontdelFlag,
+                    CanEditLockFlag = canEditLockFlag,
                     CanEncrypt = canEncrypt,
                     CanSign = canSign,
                     CanVerify = canVerify,
@@ -236,12 +236,12 @@ namespace Briraria.Delo.GraphQL.Module.Custom
             {
                 PrjRcSecurityService prjRcSecurity = _dataContextHelper.PrjRcSecurity(prjRc);
                 int canAddFile = await prjRcSecurity.CanAddFileAsync(null, baseContext.CancellationToken) ? 1 : 0;
-                int AllowFileChange = await prjRcSecurity.IsAllowRefFileChangeAsync(baseContext.CancellationToken) ? 1 : 0;
+                int allowFileChange = await prjRcSecurity.IsAllowRefFileChangeAsync(baseContext.CancellationToken) ? 1 : 0;
 
                 result.Add(prjRc, new PrjRcAcl()
                 {
                     CanAddFile = canAddFile,
-                    AllowFileChange = AllowFileChange
+                    AllowFileChange = allowFileChange
                 });
             }
 
@@ -376,7 +376,7 @@ namespace Briraria.Delo.GraphQL.Module.Custom
         /// Возвращает данные РКПД для новой версии.
         /// </summary>
         [Api(FieldName = "buildPrjRcVersionCopyVisa", Description = "Возвращает данные РКПД для новой версии.")]
-        public async Task<IPrjRc> BuildPrjRcVersionNewAsync(
+        public async Task<IPrjRc> BuildPrjRcVersionCopyVisaAsync(
             long isnPrj,
             bool? withoutFiles,
             IEnumerable<long> isnPrjVisaSigns,
@@ -572,8 +572,6 @@ namespace Briraria.Delo.GraphQL.Module.Custom
         public async Task<ICheckInResult> HasUserLockAsync(long objectId, string objectKind, MiddlewareContextBase baseContext)
         {
             _dataContextHelper.Init(baseContext);
-
-            long userId = baseContext.GetDeloContext().User.UserId;
 
             ICheckin result = await _dataContextHelper.DataContext.Checkins
                 .AsNoTracking()
@@ -817,7 +815,7 @@ namespace Briraria.Delo.GraphQL.Module.Custom
         /// Пример ошибки мутации. Параметры - 1 - бизнес-ошибка, 2 - системная ошибка, 3 - таймаут.
         /// </summary>
         [Api(RequestType.Mutation, FieldName = "errorSampleMutation", Description = "Пример ошибки мутации. Параметры - 1 - бизнес-ошибка, 2 - системная ошибка, 3 - таймаут.")]
-        public async Task ErrorSampleMutationBusiness(
+        public async Task ErrorSampleMutationAsync(
             GraphQLMutationArguments.LongArgument arg,
             MiddlewareContextBase baseContext)
         {
