@@ -44,7 +44,7 @@ public class Startup : IModule
     {
         // Output folder for the compiled resolver assembly. It is handed straight to the generator
         // as its output folder.
-        var path = _configuration.GetValue<string>("Briraria:DynamicAssemblyPath");
+        var dynamicAssemblyPath = _configuration.GetValue<string>("Briraria:DynamicAssemblyPath");
         var emitCompilerGeneratedFiles = _configuration.GetValue<bool>("Briraria:EmitCompilerGeneratedFiles");
 
 
@@ -62,7 +62,7 @@ public class Startup : IModule
 
         // Generation and compilation run synchronously here, so the dynamic assembly exists before
         // the type lookup below resolves it by name.
-        var assemblyOptions = CodeGenerationHelper.GenerateGraphQL(metaInfo, rootPath, path, metadataPath, emitCompilerGeneratedFiles, StartupLogger.LoggerFactory, externalMetaInfo);
+        var assemblyOptions = CodeGenerationHelper.GenerateGraphQL(metaInfo, rootPath, dynamicAssemblyPath, metadataPath, emitCompilerGeneratedFiles, StartupLogger.LoggerFactory, externalMetaInfo);
 
         services.Configure<GraphiQLOptions>(_configuration.GetSection("GraphiQLOptions"));
         services.AddDefaultGraphQLErrorInfoProvider();
@@ -70,20 +70,20 @@ public class Startup : IModule
         // Resolved by assembly-qualified name from the freshly compiled assembly. The
         // null-forgiving operator hides a null lookup, which would only fail at the AddScoped call
         // or when the type is later resolved.
-        var modelGraphQlType = Type.GetType("Briraria.Delo.Platform.Storage.Model.DefaultBusinessBlobApi, " + assemblyOptions.AssemblyName)!;
-        services.AddScoped(typeof(IBusinessBlobApi), modelGraphQlType);
+        var businessBlobApiType = Type.GetType("Briraria.Delo.Platform.Storage.Model.DefaultBusinessBlobApi, " + assemblyOptions.AssemblyName)!;
+        services.AddScoped(typeof(IBusinessBlobApi), businessBlobApiType);
 
         // Singleton is enough because the deserializer holds no state.
         services.AddSingleton<IMutationInputToHandleSourceDeserializer, MutationInputToHandleSourceDeserializerDelo>();
 
         // Passes only mapping files; ".map.csv" sources from extension contexts are excluded from
         // the schema file list.
-        var graphQlAssemblyFileNames = assemblyOptions.Sources
+        var mappingFileNames = assemblyOptions.Sources
             .Where(p => !p.Path.EndsWith(".map.csv"))
             .Select(f => f.Path)
             .ToArray();
 
-        services.AddGraphQLServices(graphQlAssemblyFileNames, modelGraphQlType.Assembly);
+        services.AddGraphQLServices(mappingFileNames, businessBlobApiType.Assembly);
         services.AddGraphQLCustomFieldsAndArguments();
         
         services.Configure<GraphQLOptions>(options =>
